@@ -1,0 +1,92 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+
+[ System.Serializable]
+[ UnityEngine.RequireComponent (typeof(Rigidbody))]
+[ UnityEngine.AddComponentMenu("Hero/Current handler")]
+public class CurrentHandler : MonoBehaviour
+{
+    private List<Current> currents;
+
+    [ System.NonSerialized]
+    private static int terrainLayerMask;
+
+    private float strongestInt;
+
+    private Current strongest;
+
+    public CurrentHandler () {
+        this.currents = new List<Current>();
+    }
+
+    public virtual void  Start ()
+    {
+        CurrentHandler.terrainLayerMask = 1 << LayerMask.NameToLayer("Terrain") | 1 << LayerMask.NameToLayer("Rocks");
+    }
+
+    public virtual void  Update ()
+    {
+        // The strongest is recomputed from scratch every frame, so a current that has left stops
+        // pushing at once.
+        if (this.currents.Count <= 0) {
+            this.strongest = null;
+            return;
+        }
+        this.strongestInt = 0;
+        this.strongest = null;
+        IEnumerator enumerator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(this.currents);
+        while (enumerator.MoveNext()) {
+            Current currentCurrent;
+            object obj = enumerator.Current;
+            bool flag = !(obj is Current);
+            if (flag) {
+                obj = Boo.Lang.Runtime.RuntimeServices.Coerce(obj, typeof(Current));
+            }
+            currentCurrent = (Current) obj;
+            // Removing an item while enumerating would invalidate the enumerator, so the loop
+            // stops; later currents are skipped for this frame.
+            if (!((Component)currentCurrent).gameObject.active) {
+                this.currents.Remove(currentCurrent);
+                UnityScript.Lang.UnityRuntimeServices.Update(enumerator, currentCurrent);
+                break;
+            }
+            if (!(Mathf.Abs(currentCurrent.intensity) <= Mathf.Abs(this.strongestInt))) {
+                // A current that tests visibility acts only when no terrain or rock lies between
+                // it and the body, but objects tagged "Rock" skip that test.
+                if (!currentCurrent.testVisibility || ((Component)this).transform.tag == "Rock" || !Physics.Raycast(((Component)currentCurrent).transform.position, ((Component)this).transform.position - ((Component)currentCurrent).transform.position, Vector3.Distance(((Component)this).transform.position, ((Component)currentCurrent).transform.position), CurrentHandler.terrainLayerMask)) {
+                    this.strongest = currentCurrent;
+                    UnityScript.Lang.UnityRuntimeServices.Update(enumerator, currentCurrent);
+                    this.strongestInt = this.strongest.intensity;
+                }
+            }
+        }
+    }
+
+    public virtual void  FixedUpdate ()
+    {
+        // Kinematic bodies ignore forces, so they are not pushed.
+        if (this.strongest != null && !((Rigidbody)((Component)this).rigidbody).isKinematic) {
+            // With ignoreMass, velocity is changed directly (intensity/100 per step) so that heavy
+            // and light bodies drift alike.
+            if (this.strongest.ignoreMass) {
+                ((Rigidbody)((Component)this).rigidbody).velocity = ((Rigidbody)((Component)this).rigidbody).velocity + ((Component)this.strongest).transform.up * this.strongestInt / 100;
+            }
+            else {
+                ((Rigidbody)((Component)this).rigidbody).AddForce(((Component)this.strongest).transform.up * this.strongestInt);
+            }
+        }
+    }
+
+    public virtual void  RegisterCurrent (Current cur)
+    {
+        this.currents.Add(cur);
+    }
+
+    public virtual void  UnregisterCurrent (Current cur)
+    {
+        this.currents.Remove(cur);
+    }
+
+}

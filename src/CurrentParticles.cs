@@ -1,0 +1,42 @@
+using UnityEngine;
+
+[ System.Serializable]
+[ UnityEngine.RequireComponent (typeof(ParticleSystem))]
+public class CurrentParticles : MonoBehaviour
+{
+    [DoNotSerialize]
+    public Current current;
+
+    private ParticleSystem myParticleSystem;
+
+    public CurrentParticles () {
+    }
+
+    public virtual void  Start ()
+    {
+        // Without an assigned current, the parent's Current is used; if the parent has none, this
+        // component removes itself.
+        if (this.current == null && ((Component)this).transform.parent != null) {
+            if (((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
+                this.current = (Current) ((Component)((Component)this).transform.parent).GetComponent(typeof(Current));
+            }
+            else {
+                Destroy(this);
+                return;
+            }
+        }
+        this.myParticleSystem = ((Component)this).particleSystem;
+    }
+
+    public virtual void  Update ()
+    {
+        // Particles speed up with the current, and with intensity 10 the alpha becomes 0.5; from
+        // 20 upward they are fully opaque.
+        this.myParticleSystem.startSpeed = this.current.intensity * 0.6f;
+        float alpha = Mathf.Min(Mathf.Abs(this.current.intensity) / 20, 1);
+        Color c = this.myParticleSystem.startColor;
+        c.a = alpha;
+        this.myParticleSystem.startColor = c;
+    }
+
+}
