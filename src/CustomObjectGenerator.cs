@@ -61,13 +61,16 @@ public class CustomObjectGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Area of a circle with diameter generatorSize; a rectangle keeps surface 1.
+    /// Area of a circle with diameter generatorSize, or of a square with side generatorSize.
     /// </summary>
     public virtual void  Awake ()
     {
         GeneratorShape sw = this.shape;
         if (sw == GeneratorShape.circle) {
             this.surface = Mathf.PI * (this.generatorSize * this.generatorSize) / 4;
+        }
+        else if (sw == GeneratorShape.rectangle) {
+            this.surface = this.generatorSize * this.generatorSize;
         }
     }
 
@@ -115,8 +118,10 @@ public class CustomObjectGenerator : MonoBehaviour
         Vector3 position = default(Vector3);
         GeneratorShape sw = this.shape;
         if (sw == GeneratorShape.circle) {
-            // A rectangle shape falls back to the default position (0,0,0).
             position = ((Component)this).transform.position + (Vector3) Random.insideUnitCircle * this.generatorSize / 2;
+        }
+        else if (sw == GeneratorShape.rectangle) {
+            position = ((Component)this).transform.position + new Vector3(Random.Range(-0.5f, 0.5f), Random.Range(-0.5f, 0.5f), 0) * this.generatorSize;
         }
         GameObject newObj = (GameObject) Instantiate(this.objects[id], position, ((Component)this).transform.rotation);
         if (this.changeObjectColor && newObj.renderer != null) {

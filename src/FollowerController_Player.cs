@@ -25,7 +25,7 @@ public class FollowerController_Player : MonoBehaviour {
 	public  AudioClip[] biteSounds;
 	
 	/// <summary>
-	/// Cooldown in seconds between bites on creatures tagged "follower" or "antifollower"; other
+	/// Cooldown in seconds between bites on creatures tagged "Follower" or "Antifollower"; other
 	/// targets can be bitten every collision callback.
 	/// </summary>
 	private float minTimeBetweenAttacks = 0.75f;
@@ -258,7 +258,7 @@ public class FollowerController_Player : MonoBehaviour {
 	
 	public void OnCollisionEnter (Collision collision) {
 		if(enabled) {
-			if((collision.transform.tag != "follower" && collision.transform.tag != "antifollower") || (lastAttackTime + minTimeBetweenAttacks < Time.time)) {
+			if((collision.transform.tag != "Follower" && collision.transform.tag != "Antifollower") || (lastAttackTime + minTimeBetweenAttacks < Time.time)) {
 				Bite(collision);
 			}
 		}
@@ -266,7 +266,7 @@ public class FollowerController_Player : MonoBehaviour {
 	
 	public void OnCollisionStay(Collision collision) {
 		if(enabled) {
-			if((collision.transform.tag != "follower" && collision.transform.tag != "antifollower") || (lastAttackTime + minTimeBetweenAttacks < Time.time)){
+			if((collision.transform.tag != "Follower" && collision.transform.tag != "Antifollower") || (lastAttackTime + minTimeBetweenAttacks < Time.time)){
 				Bite(collision);
 			}
 		}

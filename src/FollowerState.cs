@@ -1,0 +1,7 @@
+public enum FollowerState {
+	unknown,
+	idle,
+	scriptedMovement,
+	followingHero,
+	attacking
+}

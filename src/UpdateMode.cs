@@ -1,0 +1,5 @@
+public enum UpdateMode {
+	always,
+	doubleScreen,
+	onlyOnScreen
+}
