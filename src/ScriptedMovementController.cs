@@ -25,7 +25,7 @@ public class ScriptedMovementController : MonoBehaviour {
 		return waypoints != null && actWaypoint < waypoints.Length;
 	}
 	
-	// Once all are reached, the last waypoint stays the target.
+	// Moves on once the body is within reachRadius of the current waypoint.
 	public Vector3 GetTargetPos () {
 		if(actWaypoint < waypoints.Length && Vector3.SqrMagnitude(myTransform.position - waypoints[actWaypoint].position) <= reachRadius * reachRadius)
 			actWaypoint++;

@@ -9,7 +9,8 @@ namespace UnityEngine
 	public class Object
 	{
 		public string name;
-		internal bool destroyed;
+		// dying: destroyed at the end of this frame; its scripts get no more calls.
+		internal bool destroyed, dying;
 
 		// A destroyed object reads as null, as in Unity.
 		public static bool operator ==(Object a, Object b)

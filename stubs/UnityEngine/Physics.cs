@@ -144,7 +144,8 @@ namespace UnityEngine
 					now[(a, c)] = trigger ? null : new[] {
 						new Collision { collider = c, relativeVelocity = relative, contacts = new[] { new ContactPoint { point = point, normal = normal } } },
 						new Collision { collider = a, relativeVelocity = -relative, contacts = new[] { new ContactPoint { point = point, normal = -normal } } } };
-					float wa = ra != null && ra.dynamic ? 1 : 0, wc = rc != null && rc.dynamic ? 1 : 0;
+					// Each dynamic body moves by its share of the inverse mass.
+					float wa = ra != null && ra.dynamic ? 1 / ra.mass : 0, wc = rc != null && rc.dynamic ? 1 / rc.mass : 0;
 					if (trigger || wa + wc == 0) continue;
 					ra?.Move(normal * (depth * wa / (wa + wc)));
 					rc?.Move(-normal * (depth * wc / (wa + wc)));

@@ -15,6 +15,11 @@ namespace Hero.Tests
 			Engine.Reset();
 			GlobalUpdater.cameraFixed = GlobalUpdater.playerControlsEnabled = true;
 			GlobalUpdater.followersAttackingEnabled = GlobalUpdater.antifollowersAttackingEnabled = true;
+			GlobalUpdater.heroes.Clear();
+			GlobalUpdater.followers.Clear();
+			GlobalUpdater.antifollowers.Clear();
+			GlobalUpdater.cocons.Clear();
+			GlobalUpdater.enteringTunnel_transform = null;
 		}
 
 		public void Dispose() => Engine.Reset();
