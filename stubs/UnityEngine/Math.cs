@@ -148,8 +148,6 @@ namespace UnityEngine
 	public struct Bounds
 	{
 		public Vector3 center, size;
-		public Vector3 min => center - size / 2;
-		public Vector3 max => center + size / 2;
 	}
 
 	public static class Mathf

@@ -66,7 +66,7 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		public Vector3 point, normal;
+		public Vector3 point;
 	}
 
 	public class Collision
@@ -142,8 +142,8 @@ namespace UnityEngine
 					if (!Overlap(a, c, out Vector3 normal, out float depth, out Vector3 point)) continue;
 					Vector3 relative = (ra != null ? ra.velocity : Vector3.zero) - (rc != null ? rc.velocity : Vector3.zero);
 					now[(a, c)] = trigger ? null : new[] {
-						new Collision { collider = c, relativeVelocity = relative, contacts = new[] { new ContactPoint { point = point, normal = normal } } },
-						new Collision { collider = a, relativeVelocity = -relative, contacts = new[] { new ContactPoint { point = point, normal = -normal } } } };
+						new Collision { collider = c, relativeVelocity = relative, contacts = new[] { new ContactPoint { point = point } } },
+						new Collision { collider = a, relativeVelocity = -relative, contacts = new[] { new ContactPoint { point = point } } } };
 					// Each dynamic body moves by its share of the inverse mass.
 					float wa = ra != null && ra.dynamic ? 1 / ra.mass : 0, wc = rc != null && rc.dynamic ? 1 / rc.mass : 0;
 					if (trigger || wa + wc == 0) continue;

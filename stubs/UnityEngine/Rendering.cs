@@ -55,7 +55,6 @@ namespace UnityEngine
 		public Bounds bounds;
 		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; strip = new int[0]; }
 		public void SetTriangleStrip(int[] triangles, int submesh) { strip = (int[])triangles.Clone(); }
-		public int[] GetTriangleStrip(int submesh) => (int[])strip.Clone();
 		public void RecalculateNormals() { }
 		public void RecalculateBounds()
 		{

@@ -11,11 +11,6 @@ namespace Hero.Tests
 		readonly Material[] mats = { new Material("friend"), new Material("foe") }, fins = { new Material("fin"), new Material("foeFin") };
 		readonly AudioClip bite = Clip("bite"), heal = Clip("heal");
 
-		public JobTests13to24()
-		{
-			CameraMovement.vibrationsDuration = CameraMovement.vibrationsIntensity = CameraMovement.vibrationsIntensityDecreasePerSecond = 0;
-		}
-
 		// Inactive, with a "Head" child holding a fin; the controller's materials are set.
 		GameObject Creature(Type controller, Vector3 pos)
 		{

@@ -7,17 +7,8 @@ using CM = CameraMovement;
 namespace Hero.Tests;
 
 // Jobs 1-12 of jobs.md, then the rules they rest on.
-public class JobTests1to12 : Scene, IDisposable
+public class JobTests1to12 : Scene
 {
-	public JobTests1to12() => ClearStatics();
-	public new void Dispose() { ClearStatics(); base.Dispose(); }
-
-	static void ClearStatics()
-	{
-		CM.vibrationsIntensity = CM.vibrationsDuration = CM.vibrationsIntensityDecreasePerSecond = 0;
-		CM.SetBonusCamHeight(0, 0);
-	}
-
 	static Vector3 V(float x, float y, float z = 0) => new Vector3(x, y, z);
 	static void Near(Vector3 e, Vector3 a, float tol = 0.01f) => True((e - a).magnitude < tol, $"{e.x} {e.y} {e.z} vs {a.x} {a.y} {a.z}");
 	static Vector3 Mid(Mesh m, int i) => (m.vertices[2 * i] + m.vertices[2 * i + 1]) / 2;

@@ -20,6 +20,8 @@ namespace Hero.Tests
 			GlobalUpdater.antifollowers.Clear();
 			GlobalUpdater.cocons.Clear();
 			GlobalUpdater.enteringTunnel_transform = null;
+			CameraMovement.vibrationsIntensity = CameraMovement.vibrationsDuration = CameraMovement.vibrationsIntensityDecreasePerSecond = 0;
+			CameraMovement.SetBonusCamHeight(0, 0);
 		}
 
 		public void Dispose() => Engine.Reset();
