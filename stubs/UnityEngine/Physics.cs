@@ -138,6 +138,7 @@ namespace UnityEngine
 					Collider a = colliders[i], c = colliders[k];
 					Rigidbody ra = a.rigidbody, rc = c.rigidbody;
 					bool trigger = a.isTrigger || c.isTrigger;
+					// Bodies joined by a joint do not collide with each other.
 					if (a.go == c.go || (!trigger && ra == null && rc == null) || (ra != null && rc != null && joined.Contains((ra, rc)))) continue;
 					if (!Overlap(a, c, out Vector3 normal, out float depth, out Vector3 point)) continue;
 					Vector3 relative = (ra != null ? ra.velocity : Vector3.zero) - (rc != null ? rc.velocity : Vector3.zero);
