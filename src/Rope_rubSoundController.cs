@@ -14,6 +14,9 @@ public class Rope_rubSoundController : MonoBehaviour {
 	
 	private AudioSource myAudio;
 	
+	// Whether a hanging body moved fast since the last decision.
+	private bool rubbing;
+	
 	public void Awake () {
 		myAudio = audio;
 	}
@@ -23,12 +26,19 @@ public class Rope_rubSoundController : MonoBehaviour {
 		myAudio.loop = true;
 	}
 	
-	public void SetRubbing (bool rubbing) {
+	// Each hanging body reports every physics step.
+	public void SetRubbing (bool fast) {
+		rubbing |= fast;
+	}
+	
+	// Decides once a step from all reports: plays while any body is fast, without restarting.
+	public void FixedUpdate () {
 		if(rubbing) {
 			if(!myAudio.isPlaying)
 				myAudio.Play();
 		} else
 			myAudio.Stop();
+		rubbing = false;
 	}
 	
 }

@@ -20,7 +20,8 @@ namespace UnityEngine
 		public float mass = 1, drag;
 		public bool useGravity = true, isKinematic, detectCollisions = true;
 		public RigidbodyConstraints constraints;
-		internal Vector3 force, stepStart;
+		// What the body moved this step.
+		internal Vector3 force, moved;
 		public void AddForce(Vector3 f) { force += f; }
 		internal bool dynamic => !isKinematic && !destroyed && go.activeInHierarchy;
 		// Moves the body, except along its frozen axes.
@@ -28,7 +29,22 @@ namespace UnityEngine
 			(constraints & RigidbodyConstraints.FreezePositionX) != 0 ? 0 : v.x,
 			(constraints & RigidbodyConstraints.FreezePositionY) != 0 ? 0 : v.y,
 			(constraints & RigidbodyConstraints.FreezePositionZ) != 0 ? 0 : v.z);
-		internal void Move(Vector3 delta) { transform.position += Free(delta); }
+		internal void Move(Vector3 delta)
+		{
+			Vector3 d = Free(delta);
+			transform.position += d;
+			moved += d;
+			Keep(transform, d);
+		}
+		// Physics moves no body by its parent's moves: the dynamic bodies under a moved one keep their place.
+		static void Keep(Transform t, Vector3 d)
+		{
+			foreach (Transform c in t.children) {
+				Rigidbody r = c.rigidbody;
+				if (r != null && r.dynamic) c.position -= d;
+				else Keep(c, d);
+			}
+		}
 	}
 
 	public class Collider : Component
@@ -108,14 +124,15 @@ namespace UnityEngine
 			List<Rigidbody> bodies = Live<Rigidbody>();
 			foreach (Rigidbody b in bodies) {
 				if (b.dynamic) {
+					b.moved = Vector3.zero;
 					Vector3 v = b.velocity + ((b.useGravity ? gravity : Vector3.zero) + b.force / b.mass) * dt;
 					b.velocity = b.Free(v * Math.Max(0, 1 - b.drag * dt));
-					b.stepStart = b.transform.position;
 					b.Move(b.velocity * dt);
 				}
 				b.force = Vector3.zero;
 			}
-			// Each joint keeps its body at the anchor's distance from the connected body.
+			// Each joint keeps its body at the anchor's distance from the connected body, each moving by its share
+			// of the inverse mass.
 			var joined = new HashSet<(Rigidbody, Rigidbody)>();
 			List<CharacterJoint> joints = Live<CharacterJoint>();
 			for (int iteration = 0; iteration < 8; iteration++)
@@ -125,7 +142,7 @@ namespace UnityEngine
 					joined.Add((a, b)); joined.Add((b, a));
 					float length = Vector3.Scale(j.anchor, b.transform.lossyScale).magnitude;
 					Vector3 d = b.transform.position - a.transform.position;
-					float dist = d.magnitude, wa = a.dynamic ? 1 : 0, wb = b.dynamic ? 1 : 0;
+					float dist = d.magnitude, wa = a.dynamic ? 1 / a.mass : 0, wb = b.dynamic ? 1 / b.mass : 0;
 					if (dist < 1e-6f || wa + wb == 0) continue;
 					Vector3 correction = d * ((dist - length) / dist / (wa + wb));
 					b.Move(-correction * wb);
@@ -152,7 +169,7 @@ namespace UnityEngine
 					rc?.Move(-normal * (depth * wc / (wa + wc)));
 				}
 			foreach (Rigidbody b in bodies)
-				if (b.dynamic) b.velocity = b.Free((b.transform.position - b.stepStart) / dt);
+				if (b.dynamic) b.velocity = b.moved / dt;
 			foreach (KeyValuePair<(Collider, Collider), Collision[]> pair in now) {
 				(Collider a, Collider c) = pair.Key;
 				string phase = touching.ContainsKey(pair.Key) ? "Stay" : "Enter";

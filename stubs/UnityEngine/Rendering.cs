@@ -135,6 +135,8 @@ namespace UnityEngine
 		bool playing;
 		public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
 		public bool isPlaying => playing && clip != null && (loop || Time.time < startTime + clip.length);
+		// The playback position, in seconds.
+		public float time => isPlaying ? (Time.time - startTime) % clip.length : 0;
 		public void Play() { playing = true; startTime = Time.time; }
 		public void Stop() { playing = false; }
 		// Leaves a temporary "One shot audio" object playing the clip, gone after the clip's length.

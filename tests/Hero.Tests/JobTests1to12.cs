@@ -257,14 +257,17 @@ public class JobTests1to12 : Scene
 	}
 
 	[Fact]
-	public void Rope_HungBodiesJoinEndsAndRubWhileFast()
+	public void Rope_HungBodiesJoinEndsRubWhileFastAndComeToRest()
 	{
 		MainCamera(V(0, 0));
-		Rigidbody start = Make<Rigidbody>(V(0, 0), r => r.isKinematic = true), weight = Make<Rigidbody>(V(4, 0));
+		// A still hook at the start and a 3 kg weight one joint below the end, in water.
+		Rigidbody start = Make<Rigidbody>(V(0, 0), r => r.isKinematic = true), weight = Make<Rigidbody>(V(4, -1), r => { r.mass = 3; r.drag = 1; });
 		var go = RopeObj(typeof(RopeDeactivator), typeof(Rope_rubSoundController));
+		Get<RopeBuilder>(go).segmentDrag = 1;
 		Get<Rope>(go).attachedRigidbody_start = start;
 		Get<Rope>(go).attachedRigidbody = weight;
-		AudioClip rub = Get<AudioSource>(go).clip = Clip("rub");
+		AudioSource rub = Get<AudioSource>(go);
+		rub.clip = Clip("rub", 60);
 		Activate(go);
 		Engine.Step(1);
 		Transform segs = go.transform.Find("Segments"), last = segs.GetChild(4);
@@ -273,9 +276,19 @@ public class JobTests1to12 : Scene
 		Same(last.rigidbody, Joined(weight));
 		Same(last, weight.transform.parent);
 		Null(Get<RopeDeactivator>(go));
-		Equal(0, Playing(rub));
-		Seconds(0.5f);
-		Equal(1, Playing(rub));
+		False(rub.isPlaying);
+		// The weight can fall 5 units, to 6 below the hook; the sound plays on from its start while it is fast.
+		float played = 0;
+		for (int i = 0; i < 100; i++) {
+			Engine.Step(1);
+			True(weight.velocity.magnitude < Mathf.Sqrt(2 * 9.81f * 5));
+			if (i > 10) True(rub.time > played);
+			played = rub.time;
+		}
+		Seconds(8);
+		Near(last.position - V(0, 1), weight.transform.position, 0.05f);
+		True(weight.velocity.magnitude < 0.05f);
+		False(rub.isPlaying);
 	}
 
 	// 4. Currents
