@@ -20,8 +20,8 @@ public class C_UVCoords
 
     public C_UVCoords () {
         this.LU = new Vector2(0, 0);
-        this.RU = new Vector2(0, 1);
-        this.LD = new Vector2(1, 0);
+        this.RU = new Vector2(1, 0);
+        this.LD = new Vector2(0, 1);
         this.RD = new Vector2(1, 1);
     }
 

@@ -54,8 +54,10 @@ public class CameraTargetMovement : MonoBehaviour {
 					if(plr!=null && plr.player)
 						player = go.transform;
 				}
-				playerBody = player.rigidbody;
-				playerMaxSpeed = (player.GetComponent(typeof(HeroMovement)) as HeroMovement).GetMaxSpeed();
+				if(player!=null) {
+					playerBody = player.rigidbody;
+					playerMaxSpeed = (player.GetComponent(typeof(HeroMovement)) as HeroMovement).GetMaxSpeed();
+				}
 			}
 		}
 	}

@@ -16,8 +16,8 @@ public class CurrentParticles : MonoBehaviour
     {
         // Without an assigned current, the parent's Current is used; if the parent has none, this
         // component removes itself.
-        if (this.current == null && ((Component)this).transform.parent != null) {
-            if (((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
+        if (this.current == null) {
+            if (((Component)this).transform.parent != null && ((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
                 this.current = (Current) ((Component)((Component)this).transform.parent).GetComponent(typeof(Current));
             }
             else {

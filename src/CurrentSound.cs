@@ -33,8 +33,8 @@ public class CurrentSound : MonoBehaviour
         // this component removes itself.
         if (this.current == null) {
             this.current = (Current) ((Component)this).GetComponent(typeof(Current));
-            if (this.current == null && ((Component)this).transform.parent != null) {
-                if (((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
+            if (this.current == null) {
+                if (((Component)this).transform.parent != null && ((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
                     this.current = (Current) ((Component)((Component)this).transform.parent).GetComponent(typeof(Current));
                 }
                 else {
@@ -57,13 +57,13 @@ public class CurrentSound : MonoBehaviour
             this.myAudio.clip = this.strongCurrentSound;
         }
         this.myAudio.Play();
-        // A constant current only needs the clip looping, so the component removes itself and its
-        // Update never runs.
+        this.originalVolume = this.myAudio.volume;
+        // A constant current only needs the clip looping, so the component removes itself; its
+        // Update may still run once in this frame, and then keeps the original volume.
         if (!this.dynamicCurrent) {
             Destroy(this);
         }
         else {
-            this.originalVolume = this.myAudio.volume;
             this.currentMaxIntensity = Mathf.Max(Mathf.Abs(this.current.intensityA), Mathf.Abs(this.current.intensityB));
         }
     }

@@ -162,12 +162,12 @@ public class CustomLineRenderer : MonoBehaviour
             triangles[i * 2] = i * 2;
             triangles[i * 2 + 1] = i * 2 + 1;
             if (tex != null) {
-                uvs[i * 2] = Vector2.Lerp(this.uvCoords.GetLD(tex), this.uvCoords.GetLU(tex), i / fVC);
-                uvs[i * 2 + 1] = Vector2.Lerp(this.uvCoords.GetRD(tex), this.uvCoords.GetRU(tex), i / fVC);
+                uvs[i * 2] = Vector2.Lerp(this.uvCoords.GetLD(tex), this.uvCoords.GetLU(tex), i / (fVC - 1));
+                uvs[i * 2 + 1] = Vector2.Lerp(this.uvCoords.GetRD(tex), this.uvCoords.GetRU(tex), i / (fVC - 1));
             }
             else {
-                uvs[i * 2] = Vector2.Lerp(this.uvCoords.GetLD(), this.uvCoords.GetLU(), i / fVC);
-                uvs[i * 2 + 1] = Vector2.Lerp(this.uvCoords.GetRD(), this.uvCoords.GetRU(), i / fVC);
+                uvs[i * 2] = Vector2.Lerp(this.uvCoords.GetLD(), this.uvCoords.GetLU(), i / (fVC - 1));
+                uvs[i * 2 + 1] = Vector2.Lerp(this.uvCoords.GetRD(), this.uvCoords.GetRU(), i / (fVC - 1));
             }
         }
         this.mesh.SetTriangleStrip(triangles, 0);
@@ -258,13 +258,6 @@ public class CustomLineRenderer : MonoBehaviour
             curVertices[i << 1] = this.position[i] - perpNormal * this.width[i];
             curVertices[(i << 1) + 1] = this.position[i] + perpNormal * this.width[i];
         }
-        // Z is overwritten only when nonzero; with zero, the existing vertex z values are kept.
-        if (this.zPos != 0) {
-            Vector3[] zVertices = curVertices;
-			for (int j = 0; j < zVertices.Length; j++) {
-                zVertices[j].z = this.zPos;
-            }
-        }
         perpNormal.x = this.position[this.vertexCount - 1].y - this.position[this.vertexCount - 2].y;
         perpNormal.y = this.position[this.vertexCount - 2].x - this.position[this.vertexCount - 1].x;
         perpNormal.Normalize();
@@ -272,6 +265,13 @@ public class CustomLineRenderer : MonoBehaviour
         // The last pair is written in swapped order compared with the other points.
         curVertices[(this.vertexCount << 1) - 1] = this.position[this.vertexCount - 1] - perpNormal * this.width[this.vertexCount - 1];
         curVertices[(this.vertexCount << 1) - 2] = this.position[this.vertexCount - 1] + perpNormal * this.width[this.vertexCount - 1];
+        // Z is overwritten only when nonzero; with zero, the existing vertex z values are kept.
+        if (this.zPos != 0) {
+            Vector3[] zVertices = curVertices;
+			for (int j = 0; j < zVertices.Length; j++) {
+                zVertices[j].z = this.zPos;
+            }
+        }
         this.mesh.vertices = curVertices;
         this.RecalculateBounds();
         this.dataChanged = false;

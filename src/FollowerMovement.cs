@@ -80,9 +80,9 @@ public class FollowerMovement : MonoBehaviour{
 			float targetSpeed = defaultAcceleration;
 			switch(state) {
 			case FollowerState.unknown:
-				// In the unknown state the force is the raw speed factor, without
-				// defaultAcceleration.
-				targetSpeed = speedKoef;
+				// In the unknown state the speed factor scales defaultAcceleration, as in scripted
+				// movement.
+				targetSpeed = defaultAcceleration * speedKoef;
 				break;	
 			case FollowerState.idle:
 				targetSpeed = defaultAcceleration * idleSpeedKoef;

@@ -115,9 +115,9 @@ public class Rope : MonoBehaviour {
 			limit = joint.swing1Limit;
 			limit.limit = swingLimit;
 			joint.swing1Limit = limit;
-			limit = joint.swing1Limit;
+			limit = joint.swing2Limit;
 			limit.limit = 0;
-			joint.swing1Limit = limit;
+			joint.swing2Limit = limit;
 			joint.connectedBody = attachedRigidbody_start;
 			if (sc != null)
 				((Rope_rubSoundInformer) attachedRigidbody_start.gameObject.AddComponent(typeof(Rope_rubSoundInformer)))
@@ -139,9 +139,9 @@ public class Rope : MonoBehaviour {
 			limit = joint.swing1Limit;
 			limit.limit = swingLimit;
 			joint.swing1Limit = limit;
-			limit = joint.swing1Limit;
+			limit = joint.swing2Limit;
 			limit.limit = 0;
-			joint.swing1Limit = limit;
+			joint.swing2Limit = limit;
 			joint.connectedBody = positions[positions.Length-1].rigidbody;
 			// Parenting makes the attached body follow the last segment's transform.
 			attachedRigidbody.transform.parent = positions[positions.Length-1];

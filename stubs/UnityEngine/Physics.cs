@@ -77,7 +77,7 @@ namespace UnityEngine
 	{
 		public Rigidbody connectedBody;
 		public Vector3 anchor, axis, swingAxis;
-		public SoftJointLimit lowTwistLimit, highTwistLimit, swing1Limit;
+		public SoftJointLimit lowTwistLimit, highTwistLimit, swing1Limit, swing2Limit;
 	}
 
 	public struct ContactPoint

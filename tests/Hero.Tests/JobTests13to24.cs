@@ -287,6 +287,12 @@ namespace Hero.Tests
 			Assert.True(p.transform.localScale.x < 0.8f && p.transform.localScale.x > 0.3f && V(p).x > 0);
 			Seconds(1);
 			Assert.Equal(P(0, 0), p.transform.localScale);
+			// A creature sent into the tunnel before any control swims as fast.
+			var q = Creature(typeof(FollowerController_Player), P(0, 3));
+			Get<FollowerController_Player>(q).enteringTunnel = true;
+			Activate(q);
+			Seconds(0.5f);
+			Assert.True(V(q).x > 2);
 			GlobalUpdater.enteringTunnel_transform = null;
 			Engine.Step(1);
 			Assert.True(p.transform.localScale == Vector3.one && !Get<FollowerController_Player>(p).enteringTunnel);

@@ -118,7 +118,18 @@ public class JobTests1to12 : Scene
 		Equal(new[] { V(0, -1), V(0, 1), V(2, -0.75f), V(2, 0.75f), V(4, -0.5f), V(4, 0.5f) }, m.vertices);
 		Near(V(1, 0), m.uv[0]);
 		Near(V(1, 1), m.uv[1]);
-		Near(V(2 / 3f, 0), m.uv[2]);
+		Near(V(0.5f, 0), m.uv[2]);
+		Near(V(0, 1), m.uv[5]);
+		// Default UVs: LD (0,1) to RU (1,0). A set z reaches the last pair too.
+		line.uvCoords = new C_UVCoords();
+		line.SetZPos(0.5f);
+		line.SetVertexCount(3);
+		for (int i = 0; i < 3; i++) line.SetPosition(i, V(2 * i, 0));
+		Engine.Step(1);
+		m = MeshOf(line);
+		Near(V(0, 1), m.uv[0]);
+		Near(V(1, 0), m.uv[5]);
+		Equal(0.5f, m.vertices[5].z);
 	}
 
 	static void Widths(CustomLineRenderer line, params float[] expected)
@@ -264,6 +275,7 @@ public class JobTests1to12 : Scene
 		Rigidbody start = Make<Rigidbody>(V(0, 0), r => r.isKinematic = true), weight = Make<Rigidbody>(V(4, -1), r => { r.mass = 3; r.drag = 1; });
 		var go = RopeObj(typeof(RopeDeactivator), typeof(Rope_rubSoundController));
 		Get<RopeBuilder>(go).segmentDrag = 1;
+		Get<RopeBuilder>(go).degreeOfFreedom = 30;
 		Get<Rope>(go).attachedRigidbody_start = start;
 		Get<Rope>(go).attachedRigidbody = weight;
 		AudioSource rub = Get<AudioSource>(go);
@@ -275,6 +287,9 @@ public class JobTests1to12 : Scene
 		Same(start, Joined(segs.GetChild(0)));
 		Same(last.rigidbody, Joined(weight));
 		Same(last, weight.transform.parent);
+		// The end joints swing by the degree of freedom.
+		foreach (Component b in new Component[] { segs.GetChild(0), weight })
+			Equal(30, ((CharacterJoint)b.GetComponent(typeof(CharacterJoint))).swing1Limit.limit);
 		Null(Get<RopeDeactivator>(go));
 		False(rub.isPlaying);
 		// The weight can fall 5 units, to 6 below the hook; the sound plays on from its start while it is fast.
@@ -629,6 +644,14 @@ public class JobTests1to12 : Scene
 		UnityEngine.Object.Destroy(p);
 		Engine.Step(3);
 		Near(hero.transform.position + V(0, -4.5f), t.transform.position);
+		// With no player left, the target waits, with no error.
+		var err = Console.Error;
+		var log = new System.IO.StringWriter();
+		Console.SetError(log);
+		UnityEngine.Object.Destroy(hero);
+		Engine.Step(3);
+		Console.SetError(err);
+		Equal("", log.ToString());
 	}
 
 	// 11. Callback ring
