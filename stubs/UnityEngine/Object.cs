@@ -91,6 +91,8 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		internal bool isEnabled = true, awoken, started;
+		// Gets its calls this frame: enabled, on an active object, and neither is destroyed or dying.
+		internal bool running => !destroyed && !dying && !go.dying && isEnabled && go.activeInHierarchy;
 		// Switching sends OnEnable / OnDisable to an awake script on an active object.
 		public bool enabled {
 			get => isEnabled;
