@@ -1,6 +1,4 @@
-using Boo.Lang;
 using UnityEngine;
-using UnityScript.Lang;
 
 
 [AddComponentMenu("Hero/Camera movement")]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 using System.Collections.Generic;
 
 
@@ -36,20 +35,11 @@ public class CurrentHandler : MonoBehaviour
         }
         this.strongestInt = 0;
         this.strongest = null;
-        IEnumerator enumerator = UnityScript.Lang.UnityRuntimeServices.GetEnumerator(this.currents);
-        while (enumerator.MoveNext()) {
-            Current currentCurrent;
-            object obj = enumerator.Current;
-            bool flag = !(obj is Current);
-            if (flag) {
-                obj = Boo.Lang.Runtime.RuntimeServices.Coerce(obj, typeof(Current));
-            }
-            currentCurrent = (Current) obj;
+        foreach (Current currentCurrent in this.currents) {
             // Removing an item while enumerating would invalidate the enumerator, so the loop
             // stops; later currents are skipped for this frame.
             if (!((Component)currentCurrent).gameObject.active) {
                 this.currents.Remove(currentCurrent);
-                UnityScript.Lang.UnityRuntimeServices.Update(enumerator, currentCurrent);
                 break;
             }
             if (!(Mathf.Abs(currentCurrent.intensity) <= Mathf.Abs(this.strongestInt))) {
@@ -57,7 +47,6 @@ public class CurrentHandler : MonoBehaviour
                 // it and the body, but objects tagged "Rock" skip that test.
                 if (!currentCurrent.testVisibility || ((Component)this).transform.tag == "Rock" || !Physics.Raycast(((Component)currentCurrent).transform.position, ((Component)this).transform.position - ((Component)currentCurrent).transform.position, Vector3.Distance(((Component)this).transform.position, ((Component)currentCurrent).transform.position), CurrentHandler.terrainLayerMask)) {
                     this.strongest = currentCurrent;
-                    UnityScript.Lang.UnityRuntimeServices.Update(enumerator, currentCurrent);
                     this.strongestInt = this.strongest.intensity;
                 }
             }

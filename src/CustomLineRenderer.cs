@@ -142,7 +142,7 @@ public class CustomLineRenderer : MonoBehaviour
         // Previous widths are resampled onto the new count so the line profile survives resizing.
         float[] oldW = this.width;
 		this.width = new float[this.vertexCount];
-        if (Boo.Lang.Runtime.RuntimeServices.op_Equality((System.Array) oldW, (System.Array) null) || oldW.Length == 0) {
+        if (oldW == null || oldW.Length == 0) {
             this.SetWidth(this.startWidth, this.endWidth);
         }
         else {

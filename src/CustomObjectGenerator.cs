@@ -97,8 +97,8 @@ public class CustomObjectGenerator : MonoBehaviour
         // Uses a strict comparison, so an exact 1.0 waits for the next frame.
         while (this.numObjectsToGenerateNow > 1) {
             this.numObjectsToGenerateNow--;
-            if (UnityScript.Lang.Extensions.get_length(this.objects) > 0) {
-                this.GenerateObject(Random.Range(0, UnityScript.Lang.Extensions.get_length(this.objects)));
+            if (this.objects.Length > 0) {
+                this.GenerateObject(Random.Range(0, this.objects.Length));
             }
             // The count grows even when the objects array is empty, so the limit and
             // self-destruction still apply.
