@@ -68,13 +68,13 @@ public class CameraMovement : MonoBehaviour
         if (LevelSerializer.IsDeserializing)
             return;
         if (CameraFade.mInstance == null)
-            CameraFade.StartAlphaFade(Color.black, true, (float)6);
+            CameraFade.StartAlphaFade(Color.black, true, 6);
     }
 
     public virtual void OnDeserialized()
     {
         if (enabled && CameraFade.mInstance == null)
-            CameraFade.StartAlphaFade(Color.black, true, (float)6);
+            CameraFade.StartAlphaFade(Color.black, true, 6);
     }
 
     //this is being called automatically each frame

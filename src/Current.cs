@@ -44,12 +44,12 @@ public class Current : MonoBehaviour
 
     public virtual void  Start ()
     {
-        Vector3 position = ((Component)this).transform.position;
+        Vector3 position = this.transform.position;
         position.z = 0;
-        ((Component)this).transform.position = position;
-        Vector3 localScale = ((Component)this).transform.localScale;
+        this.transform.position = position;
+        Vector3 localScale = this.transform.localScale;
         localScale.z = 3;
-        ((Component)this).transform.localScale = localScale;
+        this.transform.localScale = localScale;
         // Layer mask of the "Terrain" and "Rocks" layers; it is static, so every instance writes
         // the same value.
         Current.terrainLayerMask = 1 << LayerMask.NameToLayer("Terrain") | 1 << LayerMask.NameToLayer("Rocks");
@@ -70,7 +70,7 @@ public class Current : MonoBehaviour
 
     public virtual void  OnTriggerEnter (Collider other)
     {
-        CurrentHandler ch = (CurrentHandler) ((Component)other).GetComponent(typeof(CurrentHandler));
+        CurrentHandler ch = (CurrentHandler) other.GetComponent(typeof(CurrentHandler));
         if (ch != null) {
             ch.RegisterCurrent(this);
         }
@@ -78,7 +78,7 @@ public class Current : MonoBehaviour
 
     public virtual void  OnTriggerExit (Collider other)
     {
-        CurrentHandler ch = (CurrentHandler) ((Component)other).GetComponent(typeof(CurrentHandler));
+        CurrentHandler ch = (CurrentHandler) other.GetComponent(typeof(CurrentHandler));
         if (ch != null) {
             ch.UnregisterCurrent(this);
         }

@@ -38,14 +38,14 @@ public class CurrentHandler : MonoBehaviour
         foreach (Current currentCurrent in this.currents) {
             // Removing an item while enumerating would invalidate the enumerator, so the loop
             // stops; later currents are skipped for this frame.
-            if (!((Component)currentCurrent).gameObject.active) {
+            if (!currentCurrent.gameObject.active) {
                 this.currents.Remove(currentCurrent);
                 break;
             }
             if (!(Mathf.Abs(currentCurrent.intensity) <= Mathf.Abs(this.strongestInt))) {
                 // A current that tests visibility acts only when no terrain or rock lies between
                 // it and the body, but objects tagged "Rock" skip that test.
-                if (!currentCurrent.testVisibility || ((Component)this).transform.tag == "Rock" || !Physics.Raycast(((Component)currentCurrent).transform.position, ((Component)this).transform.position - ((Component)currentCurrent).transform.position, Vector3.Distance(((Component)this).transform.position, ((Component)currentCurrent).transform.position), CurrentHandler.terrainLayerMask)) {
+                if (!currentCurrent.testVisibility || this.transform.tag == "Rock" || !Physics.Raycast(currentCurrent.transform.position, this.transform.position - currentCurrent.transform.position, Vector3.Distance(this.transform.position, currentCurrent.transform.position), CurrentHandler.terrainLayerMask)) {
                     this.strongest = currentCurrent;
                     this.strongestInt = this.strongest.intensity;
                 }
@@ -56,14 +56,14 @@ public class CurrentHandler : MonoBehaviour
     public virtual void  FixedUpdate ()
     {
         // Kinematic bodies ignore forces, so they are not pushed.
-        if (this.strongest != null && !((Rigidbody)((Component)this).rigidbody).isKinematic) {
+        if (this.strongest != null && !this.rigidbody.isKinematic) {
             // With ignoreMass, velocity is changed directly (intensity/100 per step) so that heavy
             // and light bodies drift alike.
             if (this.strongest.ignoreMass) {
-                ((Rigidbody)((Component)this).rigidbody).velocity = ((Rigidbody)((Component)this).rigidbody).velocity + ((Component)this.strongest).transform.up * this.strongestInt / 100;
+                this.rigidbody.velocity = this.rigidbody.velocity + this.strongest.transform.up * this.strongestInt / 100;
             }
             else {
-                ((Rigidbody)((Component)this).rigidbody).AddForce(((Component)this.strongest).transform.up * this.strongestInt);
+                this.rigidbody.AddForce(this.strongest.transform.up * this.strongestInt);
             }
         }
     }

@@ -9,23 +9,20 @@ public class CurrentParticles : MonoBehaviour
 
     private ParticleSystem myParticleSystem;
 
-    public CurrentParticles () {
-    }
-
     public virtual void  Start ()
     {
         // Without an assigned current, the parent's Current is used; if the parent has none, this
         // component removes itself.
         if (this.current == null) {
-            if (((Component)this).transform.parent != null && ((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
-                this.current = (Current) ((Component)((Component)this).transform.parent).GetComponent(typeof(Current));
+            if (this.transform.parent != null && this.transform.parent.GetComponent(typeof(Current)) != null) {
+                this.current = (Current) this.transform.parent.GetComponent(typeof(Current));
             }
             else {
                 Destroy(this);
                 return;
             }
         }
-        this.myParticleSystem = ((Component)this).particleSystem;
+        this.myParticleSystem = this.particleSystem;
     }
 
     public virtual void  Update ()

@@ -24,18 +24,15 @@ public class CurrentSound : MonoBehaviour
 
     private float currentMaxIntensity;
 
-    public CurrentSound () {
-    }
-
     public virtual void  Start ()
     {
         // Looks for a Current on this object first and then on the parent; if neither has one,
         // this component removes itself.
         if (this.current == null) {
-            this.current = (Current) ((Component)this).GetComponent(typeof(Current));
+            this.current = (Current) this.GetComponent(typeof(Current));
             if (this.current == null) {
-                if (((Component)this).transform.parent != null && ((Component)((Component)this).transform.parent).GetComponent(typeof(Current)) != null) {
-                    this.current = (Current) ((Component)((Component)this).transform.parent).GetComponent(typeof(Current));
+                if (this.transform.parent != null && this.transform.parent.GetComponent(typeof(Current)) != null) {
+                    this.current = (Current) this.transform.parent.GetComponent(typeof(Current));
                 }
                 else {
                     Destroy(this);
@@ -43,7 +40,7 @@ public class CurrentSound : MonoBehaviour
                 }
             }
         }
-        this.myAudio = ((Component)this).audio;
+        this.myAudio = this.audio;
         this.myAudio.loop = true;
         this.dynamicCurrent = this.current.durationA > 0;
         // Clip by intensityA: up to 19 weak, up to 29 medium, above that strong.

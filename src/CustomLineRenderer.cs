@@ -50,16 +50,12 @@ public class CustomLineRenderer : MonoBehaviour
             this.SetVertexCount(this.vertexCount);
             // Counteracts the parent's scale so that widths and positions keep the local scale of
             // this object.
-            if (((Component)this).transform.parent != null) {
-                Vector3 localScale = ((Component)this).transform.localScale;
-                localScale.x = 1 / ((Component)this).transform.parent.localScale.x;
-                ((Component)this).transform.localScale = localScale;
-                localScale = ((Component)this).transform.localScale;
-                localScale.y = 1 / ((Component)this).transform.parent.localScale.y;
-                ((Component)this).transform.localScale = localScale;
-                localScale = ((Component)this).transform.localScale;
-                localScale.z = 1 / ((Component)this).transform.parent.localScale.z;
-                ((Component)this).transform.localScale = localScale;
+            if (this.transform.parent != null) {
+                Vector3 localScale = this.transform.localScale;
+                localScale.x = 1 / this.transform.parent.localScale.x;
+                localScale.y = 1 / this.transform.parent.localScale.y;
+                localScale.z = 1 / this.transform.parent.localScale.z;
+                this.transform.localScale = localScale;
             }
         }
     }
@@ -67,7 +63,7 @@ public class CustomLineRenderer : MonoBehaviour
     public virtual void  Init ()
     {
         this.mesh = new Mesh();
-        ((MeshFilter) ((Component)this).GetComponent(typeof(MeshFilter))).sharedMesh = this.mesh;
+        ((MeshFilter) this.GetComponent(typeof(MeshFilter))).sharedMesh = this.mesh;
         this.alreadyInitiated = true;
         this.dataChanged = true;
     }
@@ -153,8 +149,8 @@ public class CustomLineRenderer : MonoBehaviour
         Vector2[] uvs = new Vector2[this.vertexCount * 2];
         this.mesh.SetTriangleStrip(triangles, 0);
         Texture tex = null;
-        if (((Renderer)this.renderer).sharedMaterial != null) {
-            tex = ((Renderer)this.renderer).sharedMaterial.mainTexture;
+        if (this.renderer.sharedMaterial != null) {
+            tex = this.renderer.sharedMaterial.mainTexture;
         }
         // The strip runs pairwise: even index on one side, odd index on the other, with UVs
         // blended from D to U along the line.
@@ -173,7 +169,7 @@ public class CustomLineRenderer : MonoBehaviour
         this.mesh.SetTriangleStrip(triangles, 0);
         this.dataChanged = true;
         this.mesh.uv = uvs;
-        (this).mesh.RecalculateNormals();
+        this.mesh.RecalculateNormals();
     }
 
     public virtual void  SetPosition (int index, Vector3 pos)
@@ -184,10 +180,10 @@ public class CustomLineRenderer : MonoBehaviour
         // World positions are moved into local space by subtracting the position and rotating by
         // -z; only the z rotation is handled.
         if (this.useWorldSpace) {
-            this.rad = -0.017453292f * ((Component)this).transform.eulerAngles.z;
+            this.rad = -Mathf.Deg2Rad * this.transform.eulerAngles.z;
             this.c = Mathf.Cos(this.rad);
             this.s = Mathf.Sin(this.rad);
-            pos -= ((Component)this).transform.position;
+            pos -= this.transform.position;
             float newX = pos.x * this.c - pos.y * this.s;
             float newY = pos.x * this.s + pos.y * this.c;
             pos.x = newX;
@@ -203,7 +199,7 @@ public class CustomLineRenderer : MonoBehaviour
     /// </summary>
     public virtual void  SetPosition_Prepare ()
     {
-        this.rad = -0.017453292f * ((Component)this).transform.eulerAngles.z;
+        this.rad = -Mathf.Deg2Rad * this.transform.eulerAngles.z;
         this.c = Mathf.Cos(this.rad);
         this.s = Mathf.Sin(this.rad);
         this.dataChanged = true;
@@ -215,7 +211,7 @@ public class CustomLineRenderer : MonoBehaviour
     public virtual void  SetPosition_WithoutGoniometry (int index, Vector3 pos)
     {
         if (this.useWorldSpace) {
-            pos -= ((Component)this).transform.position;
+            pos -= this.transform.position;
             float newX = pos.x * this.c - pos.y * this.s;
             float newY = pos.x * this.s + pos.y * this.c;
             pos.x = newX;
@@ -267,9 +263,8 @@ public class CustomLineRenderer : MonoBehaviour
         curVertices[(this.vertexCount << 1) - 2] = this.position[this.vertexCount - 1] + perpNormal * this.width[this.vertexCount - 1];
         // Z is overwritten only when nonzero; with zero, the existing vertex z values are kept.
         if (this.zPos != 0) {
-            Vector3[] zVertices = curVertices;
-			for (int j = 0; j < zVertices.Length; j++) {
-                zVertices[j].z = this.zPos;
+			for (int j = 0; j < curVertices.Length; j++) {
+                curVertices[j].z = this.zPos;
             }
         }
         this.mesh.vertices = curVertices;

@@ -65,11 +65,10 @@ public class CustomObjectGenerator : MonoBehaviour
     /// </summary>
     public virtual void  Awake ()
     {
-        GeneratorShape sw = this.shape;
-        if (sw == GeneratorShape.circle) {
+        if (this.shape == GeneratorShape.circle) {
             this.surface = Mathf.PI * (this.generatorSize * this.generatorSize) / 4;
         }
-        else if (sw == GeneratorShape.rectangle) {
+        else if (this.shape == GeneratorShape.rectangle) {
             this.surface = this.generatorSize * this.generatorSize;
         }
     }
@@ -79,7 +78,7 @@ public class CustomObjectGenerator : MonoBehaviour
         if (Camera.main == null) {
             return;
         }
-        Vector3 viewCoord = Camera.main.WorldToViewportPoint(((Component)this).transform.position);
+        Vector3 viewCoord = Camera.main.WorldToViewportPoint(this.transform.position);
         // Off screen (more than 20% beyond the viewport) nothing is accumulated or aged unless
         // updateAtAnyCost is set.
         if (!this.updateAtAnyCost && (viewCoord.x < -0.2f || viewCoord.x > 1.2f || viewCoord.y < -0.2f || viewCoord.y > 1.2f)) {
@@ -104,28 +103,27 @@ public class CustomObjectGenerator : MonoBehaviour
             // self-destruction still apply.
             this.numObjectsAlreadyGenerated++;
             if (this.numObjectsToGenerate > 0 && this.numObjectsAlreadyGenerated >= this.numObjectsToGenerate) {
-                Destroy(((Component)this).gameObject);
+                Destroy(this.gameObject);
                 return;
             }
         }
         if (this.duration > 0 && this.lifetime >= this.duration) {
-            Destroy(((Component)this).gameObject);
+            Destroy(this.gameObject);
         }
     }
 
     public virtual void  GenerateObject (int id)
     {
         Vector3 position = default(Vector3);
-        GeneratorShape sw = this.shape;
-        if (sw == GeneratorShape.circle) {
-            position = ((Component)this).transform.position + (Vector3) Random.insideUnitCircle * this.generatorSize / 2;
+        if (this.shape == GeneratorShape.circle) {
+            position = this.transform.position + (Vector3) Random.insideUnitCircle * this.generatorSize / 2;
         }
-        else if (sw == GeneratorShape.rectangle) {
-            position = ((Component)this).transform.position + new Vector3(Random.Range(-0.5f, 0.5f), Random.Range(-0.5f, 0.5f), 0) * this.generatorSize;
+        else if (this.shape == GeneratorShape.rectangle) {
+            position = this.transform.position + new Vector3(Random.Range(-0.5f, 0.5f), Random.Range(-0.5f, 0.5f), 0) * this.generatorSize;
         }
-        GameObject newObj = (GameObject) Instantiate(this.objects[id], position, ((Component)this).transform.rotation);
+        GameObject newObj = (GameObject) Instantiate(this.objects[id], position, this.transform.rotation);
         if (this.changeObjectColor && newObj.renderer != null) {
-            ((Renderer)newObj.renderer).material.color = this.particlesColor;
+            newObj.renderer.material.color = this.particlesColor;
         }
         // Spawned particles inherit the off-screen update policy.
         BasicParticle partComp = (BasicParticle) newObj.GetComponent(typeof(BasicParticle));

@@ -42,15 +42,15 @@ public class DamageArea : MonoBehaviour
         if (!this.CanDealDamage(other)) {
             return;
         }
-        HealthController healthComponent = (HealthController) ((Component)other).GetComponent(typeof(HealthController));
+        HealthController healthComponent = (HealthController) other.GetComponent(typeof(HealthController));
         if (healthComponent != null) {
             // The player takes the full damage at most once per interval.
             if (this.IsPlayer(other)) {
-                healthComponent.ApplyDamage(this.damage, ((Component)this).transform, 0, false);
+                healthComponent.ApplyDamage(this.damage, this.transform, 0, false);
                 this.lastTimeDmgWasDealt = Time.time;
             }
             else {
-                healthComponent.ApplyDamage(this.damagePerSecond * Time.deltaTime, ((Component)this).transform, 0, false);
+                healthComponent.ApplyDamage(this.damagePerSecond * Time.deltaTime, this.transform, 0, false);
             }
         }
     }
@@ -63,10 +63,10 @@ public class DamageArea : MonoBehaviour
         bool killObject = this.IsPlayer(other) || this.damageFollowers && this.IsFollower(other);
         if (killObject) {
             // Leaving on the side of transform.right kills with infinite damage.
-            if (Vector3.Angle(((Component)this).transform.right, ((Component)other).transform.position - ((Component)this).transform.position) < 90) {
-                HealthController hController = (HealthController) ((Component)other).GetComponent(typeof(HealthController));
+            if (Vector3.Angle(this.transform.right, other.transform.position - this.transform.position) < 90) {
+                HealthController hController = (HealthController) other.GetComponent(typeof(HealthController));
                 if (hController != null) {
-                    hController.ApplyDamage(float.PositiveInfinity, ((Component)this).transform, 0, false);
+                    hController.ApplyDamage(float.PositiveInfinity, this.transform, 0, false);
                 }
             }
         }
@@ -80,12 +80,12 @@ public class DamageArea : MonoBehaviour
 
     public virtual bool IsPlayer (Collider other)
     {
-        return ((Component)other).gameObject.layer == DamageArea.playerLayerID;
+        return other.gameObject.layer == DamageArea.playerLayerID;
     }
 
     public virtual bool IsFollower (Collider other)
     {
-        return ((Component)other).tag == "Follower";
+        return other.tag == "Follower";
     }
 
 }

@@ -44,16 +44,16 @@ public class DamageOnContact : MonoBehaviour
         if (this.particularObjectToDamage != null && healthComponent != this.particularObjectToDamage) {
             return;
         }
-        healthComponent.ApplyDamage(this.damage, ((Component)this).transform, 0, false);
+        healthComponent.ApplyDamage(this.damage, this.transform, 0, false);
         if (this.damageSound != null) {
-            AudioSource.PlayClipAtPoint(this.damageSound, ((Component)this).transform.position);
+            AudioSource.PlayClipAtPoint(this.damageSound, this.transform.position);
         }
         if (this.effectPrefab != null) {
-            Instantiate(this.effectPrefab, ((Component)this).transform.position, ((Component)this).transform.rotation);
+            Instantiate(this.effectPrefab, this.transform.position, this.transform.rotation);
         }
         // Destroy takes effect at the end of the frame, so the timestamp below is still recorded.
         if (this.destroyAfter) {
-            Destroy(((Component)this).gameObject);
+            Destroy(this.gameObject);
         }
         this.lastTimeDamagePerformed = Time.time;
     }

@@ -25,8 +25,8 @@ public class DelayedDestroy : MonoBehaviour
         if (this.timeCreated + this.delay >= Time.time) {
             return;
         }
-        if (((Component)this).gameObject != null) {
-            Destroy(((Component)this).gameObject);
+        if (this.gameObject != null) {
+            Destroy(this.gameObject);
         }
     }
 
