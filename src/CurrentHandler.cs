@@ -12,7 +12,7 @@ public class CurrentHandler : MonoBehaviour
     [ System.NonSerialized]
     private static int terrainLayerMask;
 
-    private float strongestInt;
+    private float strongestIntensity;
 
     private Current strongest;
 
@@ -33,7 +33,7 @@ public class CurrentHandler : MonoBehaviour
             this.strongest = null;
             return;
         }
-        this.strongestInt = 0;
+        this.strongestIntensity = 0;
         this.strongest = null;
         foreach (Current currentCurrent in this.currents) {
             // Removing an item while enumerating would invalidate the enumerator, so the loop
@@ -42,12 +42,12 @@ public class CurrentHandler : MonoBehaviour
                 this.currents.Remove(currentCurrent);
                 break;
             }
-            if (!(Mathf.Abs(currentCurrent.intensity) <= Mathf.Abs(this.strongestInt))) {
+            if (!(Mathf.Abs(currentCurrent.intensity) <= Mathf.Abs(this.strongestIntensity))) {
                 // A current that tests visibility acts only when no terrain or rock lies between
                 // it and the body, but objects tagged "Rock" skip that test.
                 if (!currentCurrent.testVisibility || this.transform.tag == "Rock" || !Physics.Raycast(currentCurrent.transform.position, this.transform.position - currentCurrent.transform.position, Vector3.Distance(this.transform.position, currentCurrent.transform.position), CurrentHandler.terrainLayerMask)) {
                     this.strongest = currentCurrent;
-                    this.strongestInt = this.strongest.intensity;
+                    this.strongestIntensity = this.strongest.intensity;
                 }
             }
         }
@@ -60,10 +60,10 @@ public class CurrentHandler : MonoBehaviour
             // With ignoreMass, velocity is changed directly (intensity/100 per step) so that heavy
             // and light bodies drift alike.
             if (this.strongest.ignoreMass) {
-                this.rigidbody.velocity = this.rigidbody.velocity + this.strongest.transform.up * this.strongestInt / 100;
+                this.rigidbody.velocity = this.rigidbody.velocity + this.strongest.transform.up * this.strongestIntensity / 100;
             }
             else {
-                this.rigidbody.AddForce(this.strongest.transform.up * this.strongestInt);
+                this.rigidbody.AddForce(this.strongest.transform.up * this.strongestIntensity);
             }
         }
     }

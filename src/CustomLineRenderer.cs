@@ -110,14 +110,14 @@ public class CustomLineRenderer : MonoBehaviour
         else {
             this.startWidth = w_[0];
             this.endWidth = w_[w_.Length - 1];
-            float aoa = 1f / (w_.Length - 1f);
+            float sampleStep = 1f / (w_.Length - 1f);
             this.width[0] = this.startWidth;
             for (int i = 0; i < this.vertexCount; i++) {
                 float fi = i / (this.vertexCount - 1f);
-                float fHelp = fi * (w_.Length - 1f);
-                // fHelp marks the source position; with 5 points and 3 samples, point 1 gives
-                // fHelp=0.5, halfway between w_[0] and w_[1].
-                this.width[i] = Mathf.Lerp(w_[Mathf.FloorToInt(fHelp)], w_[Mathf.CeilToInt(fHelp)], (fi - aoa * Mathf.Floor(fHelp)) / aoa);
+                float sourcePos = fi * (w_.Length - 1f);
+                // sourcePos is the position in w_; with 5 points and 3 samples, point 1 gives
+                // sourcePos=0.5, halfway between w_[0] and w_[1].
+                this.width[i] = Mathf.Lerp(w_[Mathf.FloorToInt(sourcePos)], w_[Mathf.CeilToInt(sourcePos)], (fi - sampleStep * Mathf.Floor(sourcePos)) / sampleStep);
             }
             this.width[this.vertexCount - 1] = this.endWidth;
             this.dataChanged = true;

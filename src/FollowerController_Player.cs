@@ -228,14 +228,14 @@ public class FollowerController_Player : MonoBehaviour {
 	/// may attack.
 	/// </summary>
 	public  bool AttackingEnabled () {
-		bool enabled = (followerType == FollowerType.follower) ;
-		if(enabled) enabled = GlobalUpdater.FollowersAttackingEnabled();
-		if(!enabled) {
-			enabled = (followerType == FollowerType.antifollower);
-			if(enabled) enabled = GlobalUpdater.AntifollowersAttackingEnabled();
+		bool canAttack = (followerType == FollowerType.follower) ;
+		if(canAttack) canAttack = GlobalUpdater.FollowersAttackingEnabled();
+		if(!canAttack) {
+			canAttack = (followerType == FollowerType.antifollower);
+			if(canAttack) canAttack = GlobalUpdater.AntifollowersAttackingEnabled();
 		}
 		
-		return enabled;
+		return canAttack;
 	
 	}
 	
