@@ -6,8 +6,7 @@ using CM = CameraMovement;
 
 namespace Hero.Tests;
 
-// Jobs 1-12 of jobs.md, then the rules they rest on.
-public class JobTests1to12 : Scene
+public class LinesCurrentsCameraAndCaptainTests : Scene
 {
 	static Vector3 V(float x, float y, float z = 0) => new Vector3(x, y, z);
 	static void Near(Vector3 e, Vector3 a, float tol = 0.01f) => True((e - a).magnitude < tol, $"{e.x} {e.y} {e.z} vs {a.x} {a.y} {a.z}");

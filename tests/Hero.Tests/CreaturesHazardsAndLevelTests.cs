@@ -6,7 +6,7 @@ using PM = PersistenceManager;
 
 namespace Hero.Tests
 {
-	public class JobTests13to24 : Scene
+	public class CreaturesHazardsAndLevelTests : Scene
 	{
 		readonly Material[] mats = { new Material("friend"), new Material("foe") }, fins = { new Material("fin"), new Material("foeFin") };
 		readonly AudioClip bite = Clip("bite"), heal = Clip("heal");
